@@ -225,11 +225,11 @@ public class GameManger : MonoBehaviour {
 		stringSum.Append (languageNumber);
 		languageCloseUI.spriteName = stringSum.ToString ();
 		stringSum.Replace ("ask", "invite");
-		languageFacebookShare.spriteName = stringSum.ToString ();
+		languageFacebookInvite.spriteName = stringSum.ToString ();
 		stringSum.Replace ("invite", "request");
 		languageFacebookRequest.spriteName = stringSum.ToString ();
 		stringSum.Replace ("request", "share");
-		languageFacebookInvite.spriteName = stringSum.ToString ();
+		languageFacebookShare.spriteName = stringSum.ToString ();
 		if (FB.IsLoggedIn) {
 			facebookLogin.spriteName = "logout";
 		} else {
