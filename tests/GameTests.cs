@@ -27,6 +27,7 @@ public class GameTests : IDisposable {
 
 	public void Dispose () {
 		player.Quit ();
+		File.Delete (Environment.GetEnvironmentVariable ("PLAYERPREFS"));
 	}
 
 	GameManger game { get { return player.game; } }
