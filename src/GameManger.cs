@@ -371,6 +371,7 @@ public class GameManger : MonoBehaviour {
 		GS = GameState.Start;
 		StopAllCoroutines ();
 		startObject.SetActive (true);
+		tutorialObject.SetActive (false);
 
 		GameObjectActive (false);
 		ringAlphaTween.ResetToBeginning ();

@@ -220,6 +220,8 @@ public class GameTests : IDisposable {
 		Assert.Equal (1f, Time.timeScale);
 		Assert.True (game.startObject.activeSelf);
 		Assert.False (game.stopObject.activeSelf);
+		Run ("tap Help", "tap Left", "wait 2", "back", "tap Home");
+		Assert.False (game.tutorialObject.activeSelf);
 	}
 
 	[Fact]
