@@ -714,46 +714,46 @@ public class GameManger : MonoBehaviour {
 	/// on each new best, so earlier achievements are sent again.
 	/// </summary>
 	void GameService() {
-		Social.ReportScore (best, "LEADERBOARD_ID", (bool succes) => {
+		Social.ReportScore (best, "LEADERBOARD_ID", (bool success) => {
 
 		});
 		if (best >= 10) {
-			Social.ReportProgress ("ACHIEVEMENT_ID_10", 100.0f, (bool succes) => {
+			Social.ReportProgress ("ACHIEVEMENT_ID_10", 100.0f, (bool success) => {
 
 			});
 		}
 		if (best >= 50) {
-			Social.ReportProgress ("ACHIEVEMENT_ID_50", 100.0f, (bool succes) => {
+			Social.ReportProgress ("ACHIEVEMENT_ID_50", 100.0f, (bool success) => {
 
 			});
 		}
 		if (best >= 100) {
-			Social.ReportProgress ("ACHIEVEMENT_ID_100", 100.0f, (bool succes) => {
+			Social.ReportProgress ("ACHIEVEMENT_ID_100", 100.0f, (bool success) => {
 
 			});
 		}
 		if (best >= 150) {
-			Social.ReportProgress ("ACHIEVEMENT_ID_150", 100.0f, (bool succes) => {
+			Social.ReportProgress ("ACHIEVEMENT_ID_150", 100.0f, (bool success) => {
 
 			});
 		}
 		if (best >= 200) {
-			Social.ReportProgress ("ACHIEVEMENT_ID_200", 100.0f, (bool succes) => {
+			Social.ReportProgress ("ACHIEVEMENT_ID_200", 100.0f, (bool success) => {
 
 			});
 		}
 		if (best >= 250) {
-			Social.ReportProgress ("ACHIEVEMENT_ID_250", 100.0f, (bool succes) => {
+			Social.ReportProgress ("ACHIEVEMENT_ID_250", 100.0f, (bool success) => {
 
 			});
 		}
 		if (best >= 300) {
-			Social.ReportProgress ("ACHIEVEMENT_ID_300", 100.0f, (bool succes) => {
+			Social.ReportProgress ("ACHIEVEMENT_ID_300", 100.0f, (bool success) => {
 
 			});
 		}
 		if (best >= 350) {
-			Social.ReportProgress ("ACHIEVEMENT_ID_350", 100.0f, (bool succes) => {
+			Social.ReportProgress ("ACHIEVEMENT_ID_350", 100.0f, (bool success) => {
 
 			});
 		}
@@ -913,9 +913,9 @@ public class GameManger : MonoBehaviour {
 		while (true) {
 			// The background and tiles fade in from transparent color[0] over about 23 ticks of
 			// 0.045.
-			Color gradtionColor = Color.Lerp (nowColor, color [0], timer);
-			subCamera.backgroundColor = gradtionColor;
-			colorMaterial.color = gradtionColor;
+			Color gradationColor = Color.Lerp (nowColor, color [0], timer);
+			subCamera.backgroundColor = gradationColor;
+			colorMaterial.color = gradationColor;
 			yield return new WaitForSeconds (waitForSeconds);
 			timer += 0.045f;
 			if (timer >= 1f) {
